@@ -197,6 +197,7 @@ namespace Minesweeper3000
             }
             if (screenshotMode || selfTestMode) WinApi.SendToBack();  // keep test windows out of the way
             if (selfTestMode) StartCoroutine(SelfTest());
+            if (screenshotMode) Demo(Path.GetFileNameWithoutExtension(screenshotPath));
         }
 
         /// <summary>Sets up a scene for the screenshots.</summary>
