@@ -60,6 +60,7 @@ namespace Minesweeper3000
         // menu tips
         string tipText;
         float tipUntil;
+        Rect tipClose;
 
         // ---------------------------------------------------------------- UI state
 
@@ -345,7 +346,6 @@ namespace Minesweeper3000
             // Stale button and chord state from the previous board must not carry over into a
             // press on the new one.
             leftDown = rightDown = middleDown = chordMode = false;
-            Persist.DeleteGame();            // a new game supersedes the saved one
         }
 
         void RequestNewGame()
@@ -540,7 +540,9 @@ namespace Minesweeper3000
         bool LoadSaved()
         {
             SaveGame g = Persist.LoadGame();
-            if (g == null) { ShowTip("The saved game couldn't be read, so a new game was started."); return false; }
+            // An unreadable save is dropped, so it isn't offered again. A usable one stays until
+            // it is answered: the start-up board behind the Saved game dialog is a new game too.
+            if (g == null) { Persist.DeleteGame(); ShowTip("The saved game couldn't be read, so a new game was started."); return false; }
             curDiff = g.difficulty;
             board = new Board(g.width, g.height, g.mines, g.seed, g.firstX, g.firstY);
             board.ApplyStates(g.tiles);
@@ -948,7 +950,8 @@ namespace Minesweeper3000
 
             // Board clicks are blocked during the delay before the Won/Lost dialog as well.
             bool play = Top == Dlg.None && openMenu < 0 && pendingDlg == Dlg.None;
-            if (play && ev.isMouse && ev.mousePosition.y > MenuH) BoardMouse(ev);
+            // The tip's close button may lie over the board, and the board would use its click.
+            if (play && ev.isMouse && ev.mousePosition.y > MenuH && !(Time.unscaledTime <= tipUntil && tipClose.Contains(ev.mousePosition))) BoardMouse(ev);
             // While a dialog, menu or end-of-game pause has the input, any mouse release clears
             // the button state. A press that started on the board therefore can't stay held.
             if (!play && ev.rawType == EventType.MouseUp) { leftDown = rightDown = middleDown = chordMode = false; }
@@ -1326,6 +1329,7 @@ namespace Minesweeper3000
             GUI.Label(new Rect(r.x + 16f, r.y + 8f, w - 64f, 26f), tipText, Theme.Tip);
             GUI.Label(new Rect(r.x + 16f, r.y + 33f, w - 64f, 20f), "You can turn tips off in Options.", Theme.LabelSmall);
             Rect close = new Rect(r.xMax - 40f, r.y + 15f, 28f, 28f);
+            tipClose = close;
             // Setting the end time to 0 hides the tip at once.
             if (GUI.Button(close, "×", Theme.ButtonStyle)) tipUntil = 0f;
             GUI.color = Color.white;

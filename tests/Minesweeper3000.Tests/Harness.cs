@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -27,7 +28,7 @@ namespace Minesweeper3000.Tests
         }
 
         /// <summary>Runs the player as its own process, for the game's command-line runs.</summary>
-        public string Launch(params string[] args)
+        public string Launch(string input, params string[] args)
         {
             var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true };
             psi.ArgumentList.Add(typeof(Player.Program).Assembly.Location);
@@ -35,6 +36,7 @@ namespace Minesweeper3000.Tests
             psi.Environment["XDG_CONFIG_HOME"] = home;
             using (Process p = Process.Start(psi))
             {
+                p.StandardInput.Write(input);
                 p.StandardInput.Close();
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
@@ -42,11 +44,13 @@ namespace Minesweeper3000.Tests
             }
         }
 
-        /// <summary>Settings skipping the first-start question, as a player who has been here before.</summary>
-        public void Seen(string settings = "")
+        /// <summary>Settings past the first-start question, as a player who has been here before has them.</summary>
+        public void Seen(string settings = "") { Write("settings.json", "{\"firstPlay\":false" + settings + "}"); }
+
+        public void Write(string file, string text)
         {
             Directory.CreateDirectory(DataPath);
-            File.WriteAllText(Path.Combine(DataPath, "settings.json"), "{\"firstPlay\":false,\"tips\":false" + settings + "}");
+            File.WriteAllText(Path.Combine(DataPath, file), text);
         }
 
         public string Read(string file)
@@ -92,7 +96,7 @@ namespace Minesweeper3000.Tests
         public static string On(string text)
         {
             foreach (GUI.Shown s in GUI.LastTexts)
-                if (s.text == text) return (int)s.rect.center.x + " " + (int)s.rect.center.y;
+                if (s.text.TrimStart(' ', '✓') == text) return (int)s.rect.center.x + " " + (int)s.rect.center.y;
             throw new InvalidOperationException("not shown: " + text);
         }
 
@@ -100,7 +104,8 @@ namespace Minesweeper3000.Tests
         {
             readonly IEnumerator<string> next;
 
-            public Script(IEnumerable<string> commands) { next = commands.GetEnumerator(); }
+            // A person sees the first frame before the first command.
+            public Script(IEnumerable<string> commands) { next = commands.Prepend("wait 0.02").GetEnumerator(); }
 
             public override string ReadLine() { return next.MoveNext() ? next.Current : null; }
         }
