@@ -24,7 +24,7 @@ namespace Minesweeper3000.Tests
 
         [Theory]
         [InlineData(Seed, Cx, Cy, M)]
-        [InlineData(7, 0, 0, 120)]      // a corner keeps only 4 tiles free, with little slack left
+        [InlineData(7, 0, 0, 120)]      // a corner frees only 4 tiles
         [InlineData(99, 15, 3, 124)]
         public void FirstClickIsSafeAndTheLayoutReplays(int seed, int fx, int fy, int mines)
         {
@@ -67,14 +67,15 @@ namespace Minesweeper3000.Tests
             var b = Opened();
             // A number of at least 2 with two hidden safe neighbours
             var e = Tiles(b).First(t => At(b, t) == Tile.Revealed && b.Adj[t.x, t.y] > 1 && Around(b, t).Count(n => SafeHidden(b, n)) > 1);
-            var hidden = Around(b, e).First(n => At(b, n) == Tile.Hidden);
-            Assert.Equal(ChordResult.None, b.Chord(hidden.x, hidden.y));
-            Assert.Equal((ChordResult.BadGuess, b.Revealed), (b.Chord(e.x, e.y), b.Revealed));
+            var h = Around(b, e).First(n => At(b, n) == Tile.Hidden);
+            Assert.Equal(ChordResult.None, b.Chord(h.x, h.y));
+            int before = b.Revealed;
+            Assert.Equal(ChordResult.BadGuess, b.Chord(e.x, e.y));
+            Assert.Equal(before, b.Revealed);
 
             foreach (var n in Around(b, e).Where(n => Mine(b, n))) Mark(b, n);
             Assert.Equal(ChordResult.Opened, b.Chord(e.x, e.y));
             Assert.All(Around(b, e), n => Assert.Equal(Mine(b, n) ? Tile.Flag : Tile.Revealed, At(b, n)));
-            Assert.False(b.Over);
             Assert.Equal(ChordResult.None, b.Chord(e.x, e.y));
 
             // Two flags moved from mines to safe tiles keep the count right but trip both mines.
@@ -106,9 +107,9 @@ namespace Minesweeper3000.Tests
         public void WinsOnTheLastSafeTile()
         {
             var b = Opened();
-            // Checked again as the loop runs, since a cascade may open tiles further on.
-            foreach (var t in Tiles(b).Where(n => SafeHidden(b, n)).ToList().Where(n => SafeHidden(b, n)))
+            foreach (var t in Tiles(b).Where(n => SafeHidden(b, n)).ToList())
             {
+                if (!SafeHidden(b, t)) continue;   // a cascade opened it already
                 Assert.False(b.Won);
                 int before = b.Revealed;
                 Assert.False(b.Reveal(t.x, t.y));

@@ -139,16 +139,18 @@ namespace Minesweeper3000.Tests
             using var play = new Play();
             play.Seen();
             int seed = 0;
+            float time = 0f;
             string tiles = null;
             play.Run(Exit());
             IEnumerable<string> Exit()
             {
                 yield return "click " + At(4, 4);
+                yield return "wait 1";
                 yield return "close";
                 Assert.True(Shows("Exit game"));
                 yield return "click " + On("Don't exit");
                 yield return "close";
-                seed = Live.Seed; tiles = Live.EncodeStates();
+                seed = Live.Seed; tiles = Live.EncodeStates(); time = Field<float>("elapsed");
                 yield return "click " + On("Exit and save my game");
                 Assert.Fail("the game should have quit");
             }
@@ -160,7 +162,8 @@ namespace Minesweeper3000.Tests
             {
                 Assert.True(Shows("Saved game found"));
                 yield return "click " + On("Yes");
-                Assert.Equal((seed, tiles, Phase.Playing), (Live.Seed, Live.EncodeStates(), Field<Phase>("phase")));
+                Assert.Equal((seed, tiles, time, Phase.Playing), (Live.Seed, Live.EncodeStates(), Field<float>("elapsed"), Field<Phase>("phase")));
+                Assert.True(time > 0.9f);
                 Assert.Null(play.Read("savegame.json"));
                 // Game › Exit, without saving: a loss.
                 yield return "click " + On("Game");
@@ -177,7 +180,7 @@ namespace Minesweeper3000.Tests
         {
             using var play = new Play();
             play.Seen(",\"autoSave\":true,\"autoContinue\":true");
-            play.Run(new[] { "click " + "512 401", "close" });
+            play.Run(new[] { "click 512 369", "close" });
             Assert.True(Engine.Quitting);
             string tiles = Live.EncodeStates();
             Assert.Contains(tiles, play.Read("savegame.json"));
@@ -186,7 +189,7 @@ namespace Minesweeper3000.Tests
             Assert.DoesNotContain(Dlg.SavedGame, Field<List<Dlg>>("dialogs"));
 
             play.Seen();
-            play.Run(new[] { "click 512 401", "close", "click " + "396 317" });
+            play.Run(new[] { "click 512 369", "close", "click 396 317" });
             play.Run(No());
             IEnumerable<string> No() { yield return "click " + On("No"); }
             Assert.Null(play.Read("savegame.json"));
