@@ -4,14 +4,12 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-        internal float[] data;
+        int channels;
+        float[] data;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+            return new AudioClip { name = name, channels = channels, data = new float[lengthSamples * channels] };
         }
 
         public bool SetData(float[] data, int offsetSamples)
