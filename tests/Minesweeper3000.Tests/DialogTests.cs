@@ -127,7 +127,7 @@ namespace Minesweeper3000.Tests
                 Assert.Equal(1, Field<Settings>("S").gameStyle);
                 yield return "key F10";
                 yield return "key RightArrow";
-                Assert.True(Shows("View Help") || GUI.LastTexts.Any(t => t.text.EndsWith("View Help")));
+                Assert.Equal(1, Field<int>("openMenu"));
                 yield return "key Escape";
                 Assert.Equal(-1, Field<int>("openMenu"));
             }

@@ -10,7 +10,7 @@ namespace Minesweeper3000.Tests
     /// <summary>Playing a board: start, reveal, marks, chords, win, loss, new game.</summary>
     public class PlayTests
     {
-        const string Beginner = "Beginner  —  10 mines, 9 × 9 grid", Intermediate = "Intermediate  —  40 mines, 16 × 16 grid";
+        const string Intermediate = "Intermediate  —  40 mines, 16 × 16 grid";
 
         /// <summary>Clicks every safe tile still hidden, one a frame, until the board is won.</summary>
         public static IEnumerable<string> ClearBoard()
