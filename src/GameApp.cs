@@ -19,8 +19,8 @@ namespace Minesweeper3000
 
         // ---------------------------------------------------------------- state
 
-        Settings S;
-        Stats ST;
+        Settings settings;
+        Stats stats;
         Pads pads;
         Sfx sfx;
 
@@ -91,8 +91,8 @@ namespace Minesweeper3000
 
         // ---------------------------------------------------------------- derived
 
-        Palette Pal { get { return Theme.Boards[Mathf.Clamp(S.boardStyle, 0, Theme.Boards.Length - 1)]; } }
-        bool Flowers { get { return S.gameStyle == 1; } }
+        Palette Pal { get { return Theme.Boards[Mathf.Clamp(settings.boardStyle, 0, Theme.Boards.Length - 1)]; } }
+        bool Flowers { get { return settings.gameStyle == 1; } }
         string Thing { get { return Flowers ? "flower" : "mine"; } }
         Texture2D ThingIcon { get { return Flowers ? Theme.Blossom : Theme.Mine; } }
         Dlg Top { get { return dialogs.Count > 0 ? dialogs[dialogs.Count - 1] : Dlg.None; } }
@@ -151,31 +151,31 @@ namespace Minesweeper3000
             }
 
             Persist.Init(screenshotMode || selfTestMode);
-            S = Persist.Load<Settings>("settings.json");
-            ST = Persist.Load<Stats>("stats.json");
+            settings = Persist.Load<Settings>("settings.json");
+            stats = Persist.Load<Stats>("stats.json");
             // Statistics without exactly three level entries are replaced by empty ones.
-            if (ST.levels == null || ST.levels.Length != 3) ST = new Stats();
+            if (stats.levels == null || stats.levels.Length != 3) stats = new Stats();
             if (screenshotMode || selfTestMode)
             {
-                S = new Settings();           // captures always show an untouched first-start state
-                S.firstPlay = false;
-                S.tips = false;
+                settings = new Settings();           // captures always show an untouched first-start state
+                settings.firstPlay = false;
+                settings.tips = false;
                 // Test runs may close at any time without the Exit dialog.
                 allowQuit = true;
             }
-            kbMode = S.prefersKeyboard;
+            kbMode = settings.prefersKeyboard;
 
             Theme.Build();
             pads = new Pads();
             sfx = new Sfx(gameObject);
-            sfx.Enabled = S.sounds && !screenshotMode && !selfTestMode;
+            sfx.Enabled = settings.sounds && !screenshotMode && !selfTestMode;
             BuildMenus();
 
             Application.wantsToQuit += OnWantsToQuit;
 
             if (!screenshotMode && !selfTestMode && Persist.HasSave())
             {
-                if (S.autoContinue)
+                if (settings.autoContinue)
                 {
                     if (!LoadSaved()) NewGame();
                 }
@@ -184,7 +184,7 @@ namespace Minesweeper3000
             else
             {
                 NewGame();
-                if (S.firstPlay) Open(Dlg.SelectDifficulty);
+                if (settings.firstPlay) Open(Dlg.SelectDifficulty);
             }
         }
 
@@ -205,8 +205,8 @@ namespace Minesweeper3000
         void Demo(string which)
         {
             fixedSeed = 777;
-            S.difficulty = which == "lost" ? 0 : 1;
-            if (which == "blossom") { S.gameStyle = 1; S.boardStyle = 1; }
+            settings.difficulty = which == "lost" ? 0 : 1;
+            if (which == "blossom") { settings.gameStyle = 1; settings.boardStyle = 1; }
             NewGame();
             RevealAt(board.W / 2, board.H / 2);
             // Place flags on a few mines so the screenshot shows them
@@ -248,12 +248,12 @@ namespace Minesweeper3000
                     new MI { text = "Options", key = "F5", act = () => OpenOptions() },
                     new MI { text = "Change Appearance", key = "F7", act = () => OpenAppearance() },
                     new MI { text = "Change Game Style", sub = new[] {
-                        new MI { text = "Mines", act = () => SetStyle(0), check = () => S.gameStyle == 0 },
-                        new MI { text = "Blossoms", act = () => SetStyle(1), check = () => S.gameStyle == 1 },
+                        new MI { text = "Mines", act = () => SetStyle(0), check = () => settings.gameStyle == 0 },
+                        new MI { text = "Blossoms", act = () => SetStyle(1), check = () => settings.gameStyle == 1 },
                     }},
                     new MI { text = "Change Board", sub = new[] {
-                        new MI { text = "Glacier Blue", act = () => SetBoard(0), check = () => S.boardStyle == 0 },
-                        new MI { text = "Jade Green", act = () => SetBoard(1), check = () => S.boardStyle == 1 },
+                        new MI { text = "Glacier Blue", act = () => SetBoard(0), check = () => settings.boardStyle == 0 },
+                        new MI { text = "Jade Green", act = () => SetBoard(1), check = () => settings.boardStyle == 1 },
                     }},
                     MI.Sep(),
                     new MI { text = "Exit", act = RequestExit },
@@ -293,9 +293,9 @@ namespace Minesweeper3000
                 case 2: w = 30; h = 16; m = 99; break;
                 default:
                     // Width and height are clamped first because the mine limit depends on them.
-                    h = Mathf.Clamp(S.customHeight, 9, 24);
-                    w = Mathf.Clamp(S.customWidth, 9, 30);
-                    m = Mathf.Clamp(S.customMines, 10, MaxMines(w, h));
+                    h = Mathf.Clamp(settings.customHeight, 9, 24);
+                    w = Mathf.Clamp(settings.customWidth, 9, 30);
+                    m = Mathf.Clamp(settings.customMines, 10, MaxMines(w, h));
                     break;
             }
         }
@@ -317,23 +317,23 @@ namespace Minesweeper3000
                 board = board.Placed
                     ? new Board(board.W, board.H, board.Mines, board.Seed, board.FirstX, board.FirstY)  // same layout: mine stays detonated
                     : new Board(board.W, board.H, board.Mines, board.Seed, -1, -1);
-                if (S.tips && board.Placed) ShowTip("Same layout as last time. Careful: this time your first click can hit a " + Thing + ".");
+                if (settings.tips && board.Placed) ShowTip("Same layout as last time. Careful: this time your first click can hit a " + Thing + ".");
             }
             else
             {
                 // Random appearance is re-rolled only for fresh games, never on a restart.
-                if (S.randomArt)
+                if (settings.randomArt)
                 {
-                    S.gameStyle = UnityEngine.Random.Range(0, 2);
-                    S.boardStyle = UnityEngine.Random.Range(0, Theme.Boards.Length);
+                    settings.gameStyle = UnityEngine.Random.Range(0, 2);
+                    settings.boardStyle = UnityEngine.Random.Range(0, Theme.Boards.Length);
                 }
-                curDiff = S.difficulty;
+                curDiff = settings.difficulty;
                 int w, h, m; Dims(curDiff, out w, out h, out m);
                 // A non-negative fixedSeed gives a repeatable board for test runs. Random seeds
                 // are 1..int.MaxValue − 1.
                 int seed = fixedSeed >= 0 ? fixedSeed : UnityEngine.Random.Range(1, int.MaxValue);
                 board = new Board(w, h, m, seed, -1, -1);
-                if (S.tips) ShowTip("Click a tile to see how many " + Thing + "s touch it. Clear every safe tile to win.");
+                if (settings.tips) ShowTip("Click a tile to see how many " + Thing + "s touch it. Clear every safe tile to win.");
             }
             phase = Phase.Ready;
             elapsed = 0f;
@@ -397,7 +397,7 @@ namespace Minesweeper3000
         {
             if (board.Over || !board.In(x, y)) return;
             if (board.State[x, y] == Tile.Revealed) return;
-            board.CycleMark(x, y, S.questionMarks);
+            board.CycleMark(x, y, settings.questionMarks);
             sfx.Play(board.State[x, y] == Tile.Flag ? sfx.Flag : sfx.Unflag, 1f);
         }
 
@@ -421,7 +421,7 @@ namespace Minesweeper3000
                 // Tiles open 0.025 s later per tile of distance from the click, capped at 0.6 s
                 // (reached 24 tiles away). When animations are off the time is 0, which DrawBoard
                 // treats as "no flip".
-                revealAt[x, y] = S.animations ? now + Mathf.Min(d * 0.025f, 0.6f) : 0f;
+                revealAt[x, y] = settings.animations ? now + Mathf.Min(d * 0.025f, 0.6f) : 0f;
             }
         }
 
@@ -450,14 +450,14 @@ namespace Minesweeper3000
 
             explodeAt[tx, ty] = now;
             for (int i = 0; i < others.Count; i++)
-                explodeAt[others[i].x, others[i].y] = S.animations ? now + 0.25f + i * step : now;
+                explodeAt[others[i].x, others[i].y] = settings.animations ? now + 0.25f + i * step : now;
 
             lastTime = Mathf.FloorToInt(elapsed);
             RecordResult(false, lastTime);
             pendingDlg = Dlg.Lost;
             // The Lost dialog waits until the whole chain has had time to flash (0.6 s after the
             // last scheduled detonation), or 0.4 s when animations are off.
-            pendingAt = now + (S.animations ? 0.25f + others.Count * step + 0.6f : 0.4f);
+            pendingAt = now + (settings.animations ? 0.25f + others.Count * step + 0.6f : 0.4f);
             Persist.DeleteGame();
         }
 
@@ -470,7 +470,7 @@ namespace Minesweeper3000
             lastWinWasBest = record && RecordResult(true, lastTime);
             sfx.Play(sfx.Win, 1f);
             pendingDlg = Dlg.Won;
-            pendingAt = Time.unscaledTime + (S.animations ? 0.9f : 0.3f);
+            pendingAt = Time.unscaledTime + (settings.animations ? 0.9f : 0.3f);
             Persist.DeleteGame();
         }
 
@@ -490,7 +490,7 @@ namespace Minesweeper3000
             // Only the three standard levels have statistics. Custom games are never recorded and
             // never report a best time.
             if (curDiff < 0 || curDiff > 2) return false;
-            LevelStats L = ST.levels[curDiff];
+            LevelStats L = stats.levels[curDiff];
             if (L.best == null) L.best = new List<BestTime>();
             L.played++;
             bool best = false;
@@ -516,7 +516,7 @@ namespace Minesweeper3000
                 L.longestLose = Mathf.Max(L.longestLose, L.streak);
             }
             // Statistics are written after every result, so a crash never loses a finished game.
-            Persist.Save("stats.json", ST);
+            Persist.Save("stats.json", stats);
             return best;
         }
 
@@ -569,7 +569,7 @@ namespace Minesweeper3000
             if (phase == Phase.Playing && !screenshotMode && !selfTestMode)
             {
                 // With autosave the game is saved and the app quits with no dialog.
-                if (S.autoSave) { SaveCurrent(); Quit(); return; }
+                if (settings.autoSave) { SaveCurrent(); Quit(); return; }
                 // Repeated close requests must not stack a second Exit dialog.
                 if (Top != Dlg.Exit) Open(Dlg.Exit);
             }
@@ -578,8 +578,8 @@ namespace Minesweeper3000
 
         void Quit()
         {
-            S.prefersKeyboard = kbMode;
-            Persist.Save("settings.json", S);
+            settings.prefersKeyboard = kbMode;
+            Persist.Save("settings.json", settings);
             allowQuit = true;
             pads.StopRumble();
             Application.Quit();
@@ -597,8 +597,8 @@ namespace Minesweeper3000
         /// <summary>
         /// A manual choice turns random appearance off, so the next new game keeps it.
         /// </summary>
-        void SetStyle(int s) { S.gameStyle = s; S.randomArt = false; Persist.Save("settings.json", S); CloseMenu(); }
-        void SetBoard(int b) { S.boardStyle = b; S.randomArt = false; Persist.Save("settings.json", S); CloseMenu(); }
+        void SetStyle(int s) { settings.gameStyle = s; settings.randomArt = false; Persist.Save("settings.json", settings); CloseMenu(); }
+        void SetBoard(int b) { settings.boardStyle = b; settings.randomArt = false; Persist.Save("settings.json", settings); CloseMenu(); }
 
         /// <summary>
         /// A tip stays for 7 s unless closed or covered by a dialog.
@@ -627,7 +627,7 @@ namespace Minesweeper3000
         {
             // The JSON round trip gives Options a separate copy of the settings, so Cancel
             // discards every edit.
-            optEdit = JsonUtility.FromJson<Settings>(JsonUtility.ToJson(S));
+            optEdit = JsonUtility.FromJson<Settings>(JsonUtility.ToJson(settings));
             Open(Dlg.Options);
         }
 
@@ -639,7 +639,7 @@ namespace Minesweeper3000
 
         void OpenAppearance()
         {
-            appStyle = S.gameStyle; appBoard = S.boardStyle; appRandom = S.randomArt;
+            appStyle = settings.gameStyle; appBoard = settings.boardStyle; appRandom = settings.randomArt;
             Open(Dlg.Appearance);
         }
 
@@ -650,8 +650,8 @@ namespace Minesweeper3000
             {
                 case Dlg.SelectDifficulty:
                     // Cancelling the start-up question picks Beginner and also clears firstPlay.
-                    S.difficulty = 0; S.firstPlay = false;
-                    Persist.Save("settings.json", S);
+                    settings.difficulty = 0; settings.firstPlay = false;
+                    Persist.Save("settings.json", settings);
                     Close();
                     NewGame();
                     break;
@@ -677,7 +677,7 @@ namespace Minesweeper3000
 
             pads.Poll(OnPad);
             // Re-read every frame so the Options sound toggle takes effect at once.
-            sfx.Enabled = S.sounds && !screenshotMode && !selfTestMode;
+            sfx.Enabled = settings.sounds && !screenshotMode && !selfTestMode;
 
             var cam = Camera.main;
             if (cam != null) cam.backgroundColor = Pal.bgBottom;
@@ -848,7 +848,7 @@ namespace Minesweeper3000
             var steps = new List<string>();
             // A fixed seed makes every self-test run play the same layout.
             fixedSeed = 20261210;
-            S.difficulty = 0;
+            settings.difficulty = 0;
             NewGame();
             for (int i = 0; i < 10; i++) yield return null;
 
@@ -1183,7 +1183,7 @@ namespace Minesweeper3000
         {
             // The flash lives 0.45 s and only when animations are on. It grows from 1.2 to 2.8
             // tile sizes while fading out.
-            if (!S.animations || age < 0f || age > 0.45f) return;
+            if (!settings.animations || age < 0f || age > 0.45f) return;
             float t = age / 0.45f;
             GUI.color = new Color(1f, 1f, 1f, 1f - t);
             GUI.DrawTexture(Scale(r, 1.2f + 1.6f * t), Theme.Flash);
@@ -1626,8 +1626,8 @@ namespace Minesweeper3000
                 {
                     // The choice clears firstPlay and is saved, so the start-up question is not
                     // asked again.
-                    S.difficulty = i; S.firstPlay = false;
-                    Persist.Save("settings.json", S);
+                    settings.difficulty = i; settings.firstPlay = false;
+                    Persist.Save("settings.json", settings);
                     Close();
                     NewGame();
                     return;
@@ -1676,12 +1676,12 @@ namespace Minesweeper3000
             bool needsNew = o.difficulty != curDiff ||
                 (o.difficulty == 3 && (o.customWidth != board.W || o.customHeight != board.H || o.customMines != board.Mines));
             // Appearance has its own dialog
-            o.gameStyle = S.gameStyle; o.boardStyle = S.boardStyle; o.randomArt = S.randomArt;
+            o.gameStyle = settings.gameStyle; o.boardStyle = settings.boardStyle; o.randomArt = settings.randomArt;
             // Fields the Options dialog never edits come from the live settings, so applying
             // cannot undo changes made elsewhere.
-            o.firstPlay = S.firstPlay; o.prefersKeyboard = S.prefersKeyboard;
-            S = o;
-            Persist.Save("settings.json", S);
+            o.firstPlay = settings.firstPlay; o.prefersKeyboard = settings.prefersKeyboard;
+            settings = o;
+            Persist.Save("settings.json", settings);
             Close();
             if (needsNew)
             {
@@ -1712,7 +1712,7 @@ namespace Minesweeper3000
             for (int i = 0; i < 3; i++)
                 if (Radio(new Rect(r.x, r.y + i * 40, 170f, MenuH), statsLevel == i, LevelNames[i], null)) statsLevel = i;
 
-            LevelStats L = ST.levels[statsLevel];
+            LevelStats L = stats.levels[statsLevel];
             if (L.best == null) L.best = new List<BestTime>();
             Rect plate = new Rect(r.x + 190f, r.y - 4f, 240f, 224f);
             GUI.Box(plate, GUIContent.none, Theme.FieldStyle);
@@ -1751,7 +1751,7 @@ namespace Minesweeper3000
             Rect r = Frame(460f, 210f, "Reset statistics");
             GUI.Label(new Rect(r.x, r.y, r.width, 44f), "Do you want to reset all your statistics to zero?", WrapLabel());
             // Resets every level, not just the one shown.
-            if (Btn(new Rect(r.x, r.yMax - 40f, 150f, 38f), "Yes")) { ST = new Stats(); Persist.Save("stats.json", ST); Close(); return; }
+            if (Btn(new Rect(r.x, r.yMax - 40f, 150f, 38f), "Yes")) { stats = new Stats(); Persist.Save("stats.json", stats); Close(); return; }
             if (Btn(new Rect(r.x + 160f, r.yMax - 40f, 150f, 38f), "No")) Close();
         }
 
@@ -1802,8 +1802,8 @@ namespace Minesweeper3000
             if (Btn(new Rect(r.xMax - 270f, r.yMax - 38f, 128f, 38f), "OK"))
             {
                 // Settings change only on OK, and Cancel keeps the live appearance untouched.
-                S.gameStyle = appStyle; S.boardStyle = appBoard; S.randomArt = appRandom;
-                Persist.Save("settings.json", S);
+                settings.gameStyle = appStyle; settings.boardStyle = appBoard; settings.randomArt = appRandom;
+                Persist.Save("settings.json", settings);
                 Close();
                 return;
             }
@@ -1821,7 +1821,7 @@ namespace Minesweeper3000
             // RecordResult.
             if (curDiff >= 0 && curDiff <= 2)
             {
-                LevelStats L = ST.levels[curDiff];
+                LevelStats L = stats.levels[curDiff];
                 int pct = L.played > 0 ? Mathf.RoundToInt(100f * L.won / L.played) : 0;
                 GUI.Label(new Rect(r.x, y + 28f, hw, 26f), L.best != null && L.best.Count > 0 ? "Best time: " + Secs(L.best[0].seconds) : "Best time: —", Theme.Label);
                 GUI.Label(new Rect(r.x, y + 56f, hw, 26f), "Games played: " + L.played, Theme.Label);
@@ -1890,10 +1890,10 @@ namespace Minesweeper3000
             GUI.Label(new Rect(r.x, r.y, r.width, 26f), "Do you want to continue your saved game?", Theme.Label);
             // Both answers save settings so the "Always continue" tick is kept.
             if (Btn(new Rect(r.x, r.y + 44f, 150f, 40f), "Yes"))
-            { Close(); if (!LoadSaved()) NewGame(); Persist.Save("settings.json", S); return; }
+            { Close(); if (!LoadSaved()) NewGame(); Persist.Save("settings.json", settings); return; }
             if (Btn(new Rect(r.x + 160f, r.y + 44f, 150f, 40f), "No"))
-            { Persist.DeleteGame(); Close(); Persist.Save("settings.json", S); return; }
-            S.autoContinue = Check(new Rect(r.x, r.y + 104f, r.width, 30f), S.autoContinue, "Always continue saved game");
+            { Persist.DeleteGame(); Close(); Persist.Save("settings.json", settings); return; }
+            settings.autoContinue = Check(new Rect(r.x, r.y + 104f, r.width, 30f), settings.autoContinue, "Always continue saved game");
         }
 
         void DlgHelp()

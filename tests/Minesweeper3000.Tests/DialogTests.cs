@@ -124,7 +124,7 @@ namespace Minesweeper3000.Tests
                 yield return "key RightArrow";
                 yield return "key DownArrow";
                 yield return "key Return";
-                Assert.Equal(1, Field<Settings>("S").gameStyle);
+                Assert.Equal(1, Field<Settings>("settings").gameStyle);
                 yield return "key F10";
                 yield return "key RightArrow";
                 Assert.Equal(1, Field<int>("openMenu"));
