@@ -441,8 +441,8 @@ namespace Minesweeper3000
                         others.Add(new Vector2Int(x, y));
             // Other mines go off in order of squared distance from the tripped tile, so the
             // explosion spreads outward.
-            others.Sort((a, b2) =>
-                ((a.x - tx) * (a.x - tx) + (a.y - ty) * (a.y - ty)).CompareTo((b2.x - tx) * (b2.x - tx) + (b2.y - ty) * (b2.y - ty)));
+            others.Sort((a, b) =>
+                ((a.x - tx) * (a.x - tx) + (a.y - ty) * (a.y - ty)).CompareTo((b.x - tx) * (b.x - tx) + (b.y - ty) * (b.y - ty)));
             // The delay between detonations is at most 0.06 s, and the whole chain is kept to
             // about 2 s. With 9 other mines: step 0.06, last at 0.25 + 8 × 0.06 = 0.73 s. With 98:
             // step ≈ 0.0204, last ≈ 0.25 + 2 s.
@@ -904,7 +904,7 @@ namespace Minesweeper3000
             steps.Add(Step("win", phase == Phase.Won && board.Won && board.MinesLeft == 0, "board cleared, every mine flagged, phase " + phase));
 
             var sb = new StringBuilder();
-            sb.Append("{\"version\": 1, \"steps\": [").Append(string.Join(", ", steps.ToArray())).Append("]}");
+            sb.Append("{\"version\": 1, \"steps\": [").Append(string.Join(", ", steps)).Append("]}");
             try
             {
                 string dir = Path.GetDirectoryName(Path.GetFullPath(selfTestPath));
@@ -1455,7 +1455,7 @@ namespace Minesweeper3000
             {
                 if (hereHot) { e.Use(); return; }
                 bool onHeader = false;
-                foreach (Menu h2 in menus) if (h2.header.Contains(e.mousePosition)) onHeader = true;
+                foreach (Menu other in menus) if (other.header.Contains(e.mousePosition)) onHeader = true;
                 if (!onHeader) { CloseMenu(); e.Use(); }
             }
         }
@@ -1783,10 +1783,10 @@ namespace Minesweeper3000
             for (int i = 0; i < Theme.Boards.Length; i++)
             {
                 Rect cr = new Rect(r.x + i * 300, r.y + 198f, 280f, 130f);
-                int board2 = i;
+                int boardStyle = i;
                 if (Card(cr, appBoard == i, Theme.Boards[i].name, () =>
                 {
-                    Palette P = Theme.Boards[board2];
+                    Palette P = Theme.Boards[boardStyle];
                     GUI.DrawTexture(new Rect(cr.x + 10, cr.y + 10, cr.width - 20, 78), P.bg);
                     for (int k = 0; k < 4; k++)
                     {
