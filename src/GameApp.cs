@@ -1710,7 +1710,7 @@ namespace Minesweeper3000
         {
             Rect r = Frame(740f, 352f, "Minesweeper 3000 statistics");
             for (int i = 0; i < 3; i++)
-                if (Radio(new Rect(r.x, r.y + i * 40, 170f, MenuH), statsLevel == i, LevelNames[i], null)) statsLevel = i;
+                if (Radio(new Rect(r.x, r.y + i * 40, 170f, 32f), statsLevel == i, LevelNames[i], null)) statsLevel = i;
 
             LevelStats L = stats.levels[statsLevel];
             if (L.best == null) L.best = new List<BestTime>();
@@ -1790,7 +1790,7 @@ namespace Minesweeper3000
                     GUI.DrawTexture(new Rect(cr.x + 10, cr.y + 10, cr.width - 20, 78), P.bg);
                     for (int k = 0; k < 4; k++)
                     {
-                        Rect rr = new Rect(cr.x + MenuH + k * 54, cr.y + 24, 48, 48);
+                        Rect rr = new Rect(cr.x + 32 + k * 54, cr.y + 24, 48, 48);
                         GUI.DrawTexture(rr, k == 2 ? P.tileRevealed : P.tileHidden);
                         if (k == 2) DrawNumber(rr, 2);
                     }
@@ -1922,7 +1922,7 @@ namespace Minesweeper3000
             Rect r = Frame(480f, 330f, "About Minesweeper 3000");
             GUI.DrawTexture(new Rect(r.x, r.y, 84f, 84f), Theme.Logo, ScaleMode.ScaleToFit);
             GUI.Label(new Rect(r.x + 100f, r.y + 6f, r.width - 100f, 30f), AppName, Theme.Title);
-            GUI.Label(new Rect(r.x + 100f, r.y + 40f, r.width - 100f, 24f), "Version 1.02", Theme.LabelSmall);
+            GUI.Label(new Rect(r.x + 100f, r.y + 40f, r.width - 100f, 24f), "Version " + Version, Theme.LabelSmall);
             GUI.Label(new Rect(r.x, r.y + 100f, r.width, 80f), "A fresh take on the classic tile-clearing logic puzzle, with three difficulty levels, custom boards, statistics and controller support.", WrapLabel());
             if (Btn(new Rect(r.xMax - 130f, r.yMax - 38f, 128f, 38f), "OK")) Close();
         }
