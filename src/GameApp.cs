@@ -540,8 +540,7 @@ namespace Minesweeper3000
         bool LoadSaved()
         {
             SaveGame g = Persist.LoadGame();
-            // An unreadable save is dropped, so it isn't offered again. A usable one stays until
-            // it is answered: the start-up board behind the Saved game dialog is a new game too.
+            // An unreadable save is dropped, so it isn't offered again.
             if (g == null) { Persist.DeleteGame(); ShowTip("The saved game couldn't be read, so a new game was started."); return false; }
             curDiff = g.difficulty;
             board = new Board(g.width, g.height, g.mines, g.seed, g.firstX, g.firstY);

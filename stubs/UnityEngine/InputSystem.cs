@@ -10,7 +10,6 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl
     {
-        public bool isPressed { get; internal set; }
         public bool wasPressedThisFrame { get; internal set; }
     }
 
@@ -71,14 +70,14 @@ namespace UnityEngine.InputSystem
             }
             held = at as ButtonControl;
             if (held == null) return false;
-            held.isPressed = held.wasPressedThisFrame = true;
+            held.wasPressedThisFrame = true;
             return true;
         }
 
         /// <summary>The player releases the pressed control after its frame.</summary>
         internal void Release()
         {
-            if (held != null) held.isPressed = held.wasPressedThisFrame = false;
+            if (held != null) held.wasPressedThisFrame = false;
             held = null;
         }
     }

@@ -72,7 +72,7 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { until = Time.unscaledTime + time; }
     }
 
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
+    public enum RuntimeInitializeLoadType { AfterSceneLoad }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class RuntimeInitializeOnLoadMethodAttribute : Attribute
@@ -105,7 +105,7 @@ namespace UnityEngine
         public static int vSyncCount;
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum CameraClearFlags { SolidColor = 2 }
 
     public class Camera : Behaviour
     {
